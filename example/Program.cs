@@ -6,7 +6,7 @@ using System.Reflection;
 using UnityEngine;
 
 var player = new GameObject { tag = "Player" };
-player.AddComponent<Rigidbody2D>();
+var body = player.AddComponent<Rigidbody2D>();
 var movement = player.AddComponent<playerMovement>();
 var camera = new GameObject();
 var cameraFollow = camera.AddComponent<follow>();
@@ -16,38 +16,37 @@ typeof(follow).GetField("target", BindingFlags.Instance | BindingFlags.NonPublic
 string line;
 while ((line = Console.ReadLine()) != null)
 {
-    string[] words = line.Trim().Split(' ', 2);
+    string[] words = line.Trim().Split(' ');
     if (words[0] == "")
         continue;
-    string[] hold = line.Trim().Split(' ');
-    if (hold.Length is 2 or 3 && float.TryParse(hold[0], CultureInfo.InvariantCulture, out float axis)
-        && int.TryParse(hold[1], out int frames) && (hold.Length == 2 || hold[2] == "space"))
+    string tag = string.Join(' ', words, 1, words.Length - 1);
+    if (words.Length is 2 or 3 && float.TryParse(words[0], CultureInfo.InvariantCulture, out float axis)
+        && int.TryParse(words[1], out int frames) && (words.Length == 2 || words[2] == "space"))
     {
         Input.axes["Horizontal"] = axis;
-        if (hold.Length == 3)
+        if (words.Length == 3)
             Input.keysHeld.Add(KeyCode.Space);
         else
             Input.keysHeld.Remove(KeyCode.Space);
         for (int i = 0; i < frames; i++)
             Scene.Step(player, camera);
     }
-    else if (words.Length == 2 && words[0] is "CollisionEnter" or "CollisionStay" or "CollisionExit")
+    else if (tag != "" && words[0] is "CollisionEnter" or "CollisionStay" or "CollisionExit")
     {
-        player.SendMessage("On" + words[0] + "2D", new Collision2D { gameObject = new GameObject { tag = words[1] } });
+        player.SendMessage("On" + words[0] + "2D", new Collision2D { gameObject = new GameObject { tag = tag } });
     }
-    else if (words.Length == 2 && words[0] == "TriggerEnter")
+    else if (tag != "" && words[0] == "TriggerEnter")
     {
-        player.SendMessage("OnTriggerEnter2D", new GameObject { tag = words[1] }.AddComponent<Collider2D>());
+        player.SendMessage("OnTriggerEnter2D", new GameObject { tag = tag }.AddComponent<Collider2D>());
     }
     else
     {
         Console.WriteLine("Commands: AXIS FRAMES [space], or CollisionEnter|CollisionStay|CollisionExit|TriggerEnter TAG");
         continue;
     }
-    Vector2 velocity = player.GetComponent<Rigidbody2D>().velocity;
     Vector3 position = player.transform.position, view = camera.transform.position;
     Console.WriteLine(string.Format(CultureInfo.InvariantCulture,
         "{0} direction {1:0.##} velocity ({2:0.##}, {3:0.##}) gravity {4:0.##} player ({5:0.##}, {6:0.##}) camera ({7:0.##}, {8:0.##}, {9:0.##})",
-        movement.GetPlayerState(), movement.GetDirection().x, velocity.x, velocity.y, player.GetComponent<Rigidbody2D>().gravityScale,
+        movement.GetPlayerState(), movement.GetDirection().x, body.velocity.x, body.velocity.y, body.gravityScale,
         position.x, position.y, view.x, view.y, view.z));
 }
