@@ -29,7 +29,7 @@ public class playerMovement : MonoBehaviour
     public float obstacleKnockbackStrength = 4f; 
     public int obstacleKnockbackDuration = 2;
 
-    private Vector2 currentVelocity = new Vector2(0, 0);
+    private Vector2 currentVelocity = Vector2.zero;
     private Rigidbody2D playerRigidbody;
     private Vector2 direction;
     private Vector2 currentDirection;
@@ -101,7 +101,7 @@ public class playerMovement : MonoBehaviour
             currentVelocity += direction * brakingDeceleration * Time.deltaTime;
             playerState = PlayerState.Braking;
         } else {     // Меняем скорость к нулю естественным замедлением
-            Vector2 dir = new Vector2(0, 0);
+            Vector2 dir = Vector2.zero;
             if (currentVelocity.x > 0) {
                 dir.x = 1;
             } else if (currentVelocity.x < 0) {
