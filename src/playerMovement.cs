@@ -114,7 +114,7 @@ public class playerMovement : MonoBehaviour
             playerState = PlayerState.Decay;
             // The player must stay below 0.05 for eleven Decay frames before snapping to zero and
             // reporting Still; any other state resets the counter.
-            if ((currentVelocity.magnitude < 0.05f && currentVelocity.magnitude > -0.05f)) {
+            if (currentVelocity.magnitude < 0.05f && currentVelocity.magnitude > -0.05f) {
                 if (stillCounter != 10) {
                     stillCounter += 1;
                 } else {
