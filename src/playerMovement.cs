@@ -154,7 +154,7 @@ public class playerMovement : MonoBehaviour
     }
 
     private void HitObstacleStart() {
-        float obstacleKnockbackUp = 2f; // — вертикальное отталкивание
+        float obstacleKnockbackUp = 2f; // вертикальное отталкивание
         hitObstacle = true;
         // Velocity is zeroed before both impulses so the knockback does not add to the prior run
         // speed.
